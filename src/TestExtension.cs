@@ -362,11 +362,13 @@ namespace SOLNOTEC.Extensions
 
                     // Read after the enabled state is restored, because AlarmStart only arms the
                     // timer while enabled.
-                    _isActive = getSetting<bool>("isActive", false);
-                    onConsole(string.Format("{0} isActive {1}", en, _isActive));
+                    bool isActive = getSetting<bool>("isActive", false);
+                    onConsole(string.Format("{0} isActive {1}", en, isActive));
                     // A restored active alarm is re-armed from the current time, so an alarm
                     // missed while offline moves to its next occurrence instead of firing late.
-                    if (_isActive)
+                    // The stored value only picks the call; _isActive is left to AlarmStart and
+                    // AlarmStop.
+                    if (isActive)
                         AlarmStart();
                     else
                         AlarmStop();
