@@ -82,10 +82,12 @@ namespace SOLNOTEC.Extensions
                     {
                         case "am":
                             _isAM = true;
+                            SetHours(_hours12);
                             onUpdate();
                             break;
                         case "pm":
                             _isAM = false;
+                            SetHours(_hours12 + 12);
                             onUpdate();
                             break;
                         case "start":
@@ -195,9 +197,10 @@ namespace SOLNOTEC.Extensions
             if (_license.isLicensed && _isEnabled)
             {
                 _hours = (ushort)hours;
-                // Keeps the 12-hour view in step with the 24-hour value. Example: 18 gives 6, 0
-                // gives 0.
+                // Keeps the 12-hour view and the AM/PM choice in step with the 24-hour value.
+                // Example: 18 gives 6 PM, 0 gives 0 AM.
                 _hours12 = (ushort)(_hours < 12 ? _hours : _hours - 12);
+                _isAM = _hours < 12;
                 SaveSetting("hours", _hours);
                 onUpdate();
             }
