@@ -28,7 +28,7 @@ namespace SOLNOTEC.Extensions
             }
             catch (Exception e)
             {
-                onException("{en} Constructor", e);
+                onException($"{en} Constructor", e);
             }
         }
 
