@@ -27,11 +27,10 @@ namespace SOLNOTEC.Extensions
         private bool _showInHome;
         private bool _showInRoom;
 
-        // ei is the extension's id, en its name, et whether it logs from the start.
-        protected SOLNOTECExtensionCloud(string ei, string en, bool et)
+        protected SOLNOTECExtensionCloud(string extensionId, string extensionName, bool enableLogging)
         {
-            EnableLogging = et;
-            _license = new SOLNOTECLicense(ei);
+            EnableLogging = enableLogging;
+            _license = new SOLNOTECLicense(extensionId);
         }
 
         protected void onConsole(string line)

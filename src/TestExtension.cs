@@ -14,11 +14,11 @@ namespace SOLNOTEC.Extensions
 {
     public class TestExtension : SOLNOTECExtensionCloud
     {
-        private const string en = "AlarmClock";
-        private const string ei = "ac";
-        private const bool et = false;
+        private const string extensionName = "AlarmClock";
+        private const string extensionId = "ac";
+        private const bool enableLogging = false;
         public TestExtension()
-            : base(ei, en, et)
+            : base(extensionId, extensionName, enableLogging)
         {
             try
             {
@@ -28,7 +28,7 @@ namespace SOLNOTEC.Extensions
             }
             catch (Exception e)
             {
-                onException($"{en} Constructor", e);
+                onException($"{extensionName} Constructor", e);
             }
         }
 
@@ -71,7 +71,7 @@ namespace SOLNOTEC.Extensions
 
         protected override IOperationResult DoCommand(string command, string[] parameters)
         {
-            onConsole(string.Format("{0} DoCommand {1}  L:{2}", en, command, _license.isLicensed));
+            onConsole(string.Format("{0} DoCommand {1}  L:{2}", extensionName, command, _license.isLicensed));
             // Commands pass when licensed, and also when the alarm is disabled; the operations
             // called below still check the licence and the enabled flag themselves.
             if (_license.isLicensed || !_isEnabled)
@@ -117,7 +117,7 @@ namespace SOLNOTEC.Extensions
         }
         protected override IOperationResult SetDriverPropertyValue<T>(string propertyKey, T value)
         {
-            onConsole(string.Format("{0} SDPV  {1}:{2}  L:{3}", en, propertyKey, value, _license.isLicensed));
+            onConsole(string.Format("{0} SDPV  {1}:{2}  L:{3}", extensionName, propertyKey, value, _license.isLicensed));
             if (_license.isLicensed || !_isEnabled)
             {
                 // Every handled key is a whole number, so the value is converted once before the
@@ -164,7 +164,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Alarm Enable")]
         public void Enable()
         {
-            onConsole(string.Format("{0} Enable E:{1} L:{2}", en, _isEnabled, _license.isLicensed));
+            onConsole(string.Format("{0} Enable E:{1} L:{2}", extensionName, _isEnabled, _license.isLicensed));
             if (_license.isLicensed)
             {
                 _isEnabled = true;
@@ -176,7 +176,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Alarm Disable")]
         public void Disable()
         {
-            onConsole(string.Format("{0} Disable E:{1} L:{2}", en, _isEnabled, _license.isLicensed));
+            onConsole(string.Format("{0} Disable E:{1} L:{2}", extensionName, _isEnabled, _license.isLicensed));
             if (_license.isLicensed)
             {
                 // Stopping first needs _isEnabled still true; the stop branch only saves state and
@@ -191,7 +191,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Set Hours")]
         public void SetHours([Display("Hour"), Unit(Unit.Hour), Default(6), Min(0), Max(23)] int hours)
         {
-            onConsole(string.Format("{0} SetHours {1} E:{2} L:{3}", en, hours, _isEnabled, _license.isLicensed));
+            onConsole(string.Format("{0} SetHours {1} E:{2} L:{3}", extensionName, hours, _isEnabled, _license.isLicensed));
             // Hour and minute changes are ignored while disabled or unlicensed, so the stored time
             // only moves while the alarm is enabled.
             if (_license.isLicensed && _isEnabled)
@@ -208,7 +208,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Set Minutes")]
         public void SetMinutes([Display("Minutes"), Unit(Unit.Minute), Default(30), Min(0), Max(59)] int minutes)
         {
-            onConsole(string.Format("{0} SetMinutes {1} E:{2}  L:{3}", en, minutes, _isEnabled, _license.isLicensed));
+            onConsole(string.Format("{0} SetMinutes {1} E:{2}  L:{3}", extensionName, minutes, _isEnabled, _license.isLicensed));
             if (_license.isLicensed && _isEnabled)
             {
                 _minutes = (ushort)minutes;
@@ -219,7 +219,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Alarm Start")]
         public void AlarmStart()
         {
-            onConsole(string.Format("{0} Alarm Start A:{1} L:{2}", en, _isActive, _license.isLicensed));
+            onConsole(string.Format("{0} Alarm Start A:{1} L:{2}", extensionName, _isActive, _license.isLicensed));
             // Starting an active alarm does nothing, so a second start never stacks a second
             // timer.
             if (!_isActive && _license.isLicensed && _isEnabled)
@@ -235,7 +235,7 @@ namespace SOLNOTEC.Extensions
         [ProgrammableOperation("Alarm Stop")]
         public void AlarmStop()
         {
-            onConsole(string.Format("{0} Alarm Stop  A:{1} L:{2}", en, _isActive, _license.isLicensed));
+            onConsole(string.Format("{0} Alarm Stop  A:{1} L:{2}", extensionName, _isActive, _license.isLicensed));
             // The timer is stopped unconditionally so a pending expiry cannot fire even when the
             // guarded branch below is skipped.
             _acTimer?.Stop();
@@ -266,7 +266,7 @@ namespace SOLNOTEC.Extensions
 
         void establishTimer(bool startTimer = false)
         {
-            onConsole(string.Format("{0} establishTimer {1}:{2}", en, _hours, _minutes));
+            onConsole(string.Format("{0} establishTimer {1}:{2}", extensionName, _hours, _minutes));
 
             DateTime now = DateTime.Now;
             // The alarm is built from today's date plus the stored hour and minute; a time already
@@ -276,7 +276,7 @@ namespace SOLNOTEC.Extensions
             if (_alarmTime < now)
                 _alarmTime = _alarmTime.AddDays(1);
 
-            onConsole(string.Format("{0} d:{1:G}", en, _alarmTime));
+            onConsole(string.Format("{0} d:{1:G}", extensionName, _alarmTime));
 
             // Without startTimer only _alarmTime is recomputed and no timer is created or
             // replaced.
@@ -285,7 +285,7 @@ namespace SOLNOTEC.Extensions
 
             TimeSpan x = _alarmTime - now;
 
-            onConsole(string.Format("{0} delta: H:{1} M:{2} MIL:{3}", en, x.TotalHours, x.TotalMinutes, x.TotalMilliseconds));
+            onConsole(string.Format("{0} delta: H:{1} M:{2} MIL:{3}", extensionName, x.TotalHours, x.TotalMinutes, x.TotalMilliseconds));
 
             // The interval is the remaining milliseconds until the alarm; System.Timers.Timer
             // takes a double, so a gap of up to a day fits well within its range.
@@ -350,7 +350,7 @@ namespace SOLNOTEC.Extensions
                     // with the stored 24-hour value.
                     _isAM = _hours < 12;
                     _hours12 = (ushort)(_isAM ? _hours : _hours - 12);
-                    onConsole(string.Format("{0} H:{1} M:{2} H12:{3} AM:{4}", en, _hours, _minutes, _hours12, _isAM));
+                    onConsole(string.Format("{0} H:{1} M:{2} H12:{3} AM:{4}", extensionName, _hours, _minutes, _hours12, _isAM));
                     (_properties["hour24Value"] as PropertyValue<int>).Value = _hours;
                     (_properties["minuteValue"] as PropertyValue<int>).Value = _minutes;
 
@@ -366,7 +366,7 @@ namespace SOLNOTEC.Extensions
                     // Read after the enabled state is restored, because AlarmStart only arms the
                     // timer while enabled.
                     bool isActive = getSetting<bool>("isActive", false);
-                    onConsole(string.Format("{0} isActive {1}", en, isActive));
+                    onConsole(string.Format("{0} isActive {1}", extensionName, isActive));
                     // A restored active alarm is re-armed from the current time, so an alarm
                     // missed while offline moves to its next occurrence instead of firing late.
                     // The stored value only picks the call; _isActive is left to AlarmStart and
@@ -396,7 +396,7 @@ namespace SOLNOTEC.Extensions
         {
             try
             {
-                onConsole(string.Format("{0} onUpdate A:{1} S:{2} H:{3} M:{4} HE:{5}", en, _isActive, _show24, _hours, _minutes, _hasError));
+                onConsole(string.Format("{0} onUpdate A:{1} S:{2} H:{3} M:{4} HE:{5}", extensionName, _isActive, _show24, _hours, _minutes, _hasError));
                 // No panel properties are written while initializing or in error, so the last
                 // committed state stays on screen.
                 if (_initializing || _hasError)
