@@ -122,19 +122,19 @@ namespace SOLNOTEC.Extensions
             {
                 // Every handled key is a whole number, so the value is converted once before the
                 // switch; a value outside 0 to 65535 throws here.
-                ushort x = Convert.ToUInt16(value);
+                ushort number = Convert.ToUInt16(value);
                 switch (propertyKey)
                 {
                     case "hour24Value":
-                        SetHours(x);
+                        SetHours(number);
                         break;
                     case "hour12Value":
                         // The 12-hour picker only carries 0 to 11, so the AM/PM choice held in
                         // _isAM adds 12 for PM. Example: 7 with PM selected becomes hour 19.
-                        SetHours(_isAM ? x : x + 12);
+                        SetHours(_isAM ? number : number + 12);
                         break;
                     case "minuteValue":
-                        SetMinutes(x);
+                        SetMinutes(number);
                         break;
                     default:
                         break;
@@ -283,13 +283,13 @@ namespace SOLNOTEC.Extensions
             if (!startTimer)
                 return;
 
-            TimeSpan x = _alarmTime - now;
+            TimeSpan delta = _alarmTime - now;
 
-            onConsole(string.Format("{0} delta: H:{1} M:{2} MIL:{3}", extensionName, x.TotalHours, x.TotalMinutes, x.TotalMilliseconds));
+            onConsole(string.Format("{0} delta: H:{1} M:{2} MIL:{3}", extensionName, delta.TotalHours, delta.TotalMinutes, delta.TotalMilliseconds));
 
             // The interval is the remaining milliseconds until the alarm; System.Timers.Timer
             // takes a double, so a gap of up to a day fits well within its range.
-            _acTimer = new Timer(x.TotalMilliseconds);
+            _acTimer = new Timer(delta.TotalMilliseconds);
             // One shot only: after it fires, the alarm stops and must be started again to arm for
             // the next day.
             _acTimer.AutoReset = false;
