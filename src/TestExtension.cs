@@ -140,7 +140,7 @@ namespace SOLNOTEC.Extensions
                         break;
                 }
             }
-            return new OperationResult(OperationResultCode.Success); ;
+            return new OperationResult(OperationResultCode.Success);
         }
         protected override IOperationResult SetDriverPropertyValue<T>(string objectId, string propertyKey, T value)
         {
@@ -402,7 +402,7 @@ namespace SOLNOTEC.Extensions
                 if (_initializing || _hasError)
                     return;
                 (_properties["mainIcon"] as PropertyValue<string>).Value = _isActive ? "icSpinner" : "icTimeRegular";
-                (_properties["secIcon"] as PropertyValue<string>).Value = _isEnabled ? "" : @"icRemoteButtonYellow";
+                (_properties["secIcon"] as PropertyValue<string>).Value = _isEnabled ? "" : "icRemoteButtonYellow";
                 (_properties["mainStatus"] as PropertyValue<string>).Value = !_isEnabled ? "^Disabled" : _isActive ? "^Running" : "^NotRunning";
                 (_properties["visible24"] as PropertyValue<bool>).Value = _show24;
                 (_properties["visible12"] as PropertyValue<bool>).Value = !_show24;
